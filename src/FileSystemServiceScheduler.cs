@@ -44,7 +44,7 @@ namespace Lannera.Afx.Services
                                                             TimeSpan.Parse(service.PollTime)),
                                         service.ServiceID,
                                         service.ServiceName,
-                                        Worker.Create(service.ServiceTypeName, _serviceConfigurations.GetSystemUserID(), _serviceConfigurations.GetSystemUserEmail(), service.Settings))));
+                                        (IExecutable)Worker.Create(service.ServiceTypeName, _serviceConfigurations.GetSystemUserID(), _serviceConfigurations.GetSystemUserEmail(), service.Settings))));
 
                 // The handlers are attached before Start so that no event raised by the first
                 // timer tick is missed.

@@ -89,6 +89,11 @@ namespace Lannera.Afx.Services
             get { return (string)this[_type]; }
             set { this[_type] = value; }
         }
+
+        protected override ConfigurationPropertyCollection Properties
+        {
+            get { return _properties; }
+        }
     }
 }
 #endregion
