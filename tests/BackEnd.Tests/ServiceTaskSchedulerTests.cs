@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Lannera.Afx.Services;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class ServiceTaskSchedulerTests
+    {
+        private static ServiceTaskScheduler StartEverySecond(Action action)
+        {
+            var task = new ServiceTask(new ServiceSchedule(PollFrequencyEnum.Seconds, TimeSpan.FromSeconds(1)),
+                1, "EverySecond", new ActionExecutable(action));
+            return new ServiceTaskScheduler(new List<ServiceTask> { task });
+        }
+
+        [Fact]
+        public void TaskThatThrowsCompletesWithItsException()
+        {
+            var scheduler = StartEverySecond(() => { throw new InvalidOperationException("boom"); });
+            ServiceTaskEventArgs completed = null;
+            var signal = new ManualResetEventSlim();
+            scheduler.TaskCompleted += (sender, e) => { completed = e; signal.Set(); };
+
+            scheduler.Start();
+            var raised = signal.Wait(TimeSpan.FromSeconds(10));
+            scheduler.Stop();
+
+            Assert.True(raised);
+            Assert.Equal("boom", completed.ServiceTask.Exceptions.Single().Message);
+            Assert.Null(completed.ServiceTask.TraceInfo);
+        }
+
+        [Fact]
+        public void TaskStillRunningWhenDueAgainRaisesBusy()
+        {
+            var release = new ManualResetEventSlim();
+            var scheduler = StartEverySecond(() => release.Wait(TimeSpan.FromSeconds(20)));
+            var busy = new ManualResetEventSlim();
+            scheduler.TaskBusy += (sender, e) => busy.Set();
+
+            scheduler.Start();
+            var raised = busy.Wait(TimeSpan.FromSeconds(10));
+            scheduler.Stop();
+            release.Set();
+
+            Assert.True(raised);
+        }
+    }
+}
