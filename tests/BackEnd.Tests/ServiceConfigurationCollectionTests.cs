@@ -17,7 +17,7 @@ namespace BackEnd.Tests
             Assert.Equal("TypeA2", collection["A"].Type);
 
             collection.Remove("B");
-            Assert.Equal(1, collection.Count);
+            Assert.Single(collection);
             Assert.Null(collection["B"]);
         }
     }

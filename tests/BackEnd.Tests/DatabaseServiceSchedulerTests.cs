@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Lannera.Afx.Services;
+using Npgsql;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    [Collection("Database")]
+    public class DatabaseServiceSchedulerTests
+    {
+        [Fact]
+        public void DatabaseJobRunsAndReportsThroughTheProcedure()
+        {
+            TestDatabase.Clear();
+            using (var database = new ServiceDatabase())
+            {
+                database.Insert(new Setting { SettingName = "SystemUserID", SettingValue = "7" }, false);
+                database.Insert(new Setting { SettingName = "SystemEmail", SettingValue = "db@example.com" }, false);
+                database.Insert(TestDatabase.NewService("Good", "BackEnd.Tests.GreetingWorker, BackEnd.Tests",
+                    new ServiceSetting { SettingKey = "Greeting", SettingValue = "hi" }), false);
+                database.Insert(TestDatabase.NewService("Bad", "No.Such.Worker, Nowhere"), false);
+                database.Save();
+            }
+
+            var scheduler = new DatabaseServiceScheduler();
+            scheduler.Start();
+            for (var deadline = DateTime.Now.AddSeconds(15); DateTime.Now < deadline && TraceRows(1) == 0; Thread.Sleep(100))
+            {
+            }
+
+            scheduler.Stop();
+
+            var id = new NpgsqlParameter("id", 1L);
+            var good = TestDatabase.Query("SELECT \"TraceInfo\", \"UpdatedByID\" FROM \"ServiceLog\" WHERE \"ServiceID\" = @id", id);
+            Assert.Equal(Tuple.Create<object, object>("hi db@example.com", 7L), good.First());
+            var lastRun = TestDatabase.Query("SELECT \"LastRunDate\" FROM \"Service\" WHERE \"ServiceID\" = @id", id.Clone());
+            Assert.IsType<DateTime>(lastRun.Single().Item1);
+            var bad = TestDatabase.Query("SELECT \"AuditInfo\" FROM \"ServiceLog\" WHERE \"ServiceID\" = @id", new NpgsqlParameter("id", 2L));
+            Assert.StartsWith("Service Start error: ", (string)bad.Single().Item1);
+        }
+
+        private static long TraceRows(int serviceID)
+        {
+            return (long)TestDatabase.Query("SELECT count(*) FROM \"ServiceLog\" WHERE \"ServiceID\" = @id AND \"AuditInfo\" IS NULL",
+                new NpgsqlParameter("id", (long)serviceID)).Single().Item1;
+        }
+    }
+}
