@@ -80,6 +80,8 @@ namespace Lannera.Afx.Services
             // Safe to call before Start or twice; each part is checked for null first.
             if (_serviceTaskScheduler != null)
             {
+                // Stopped first, as in FileSystemServiceScheduler, so that its timer ends.
+                _serviceTaskScheduler.Stop();
                 // Removing a freshly created delegate still detaches, because delegate equality
                 // compares target and method.
                 _serviceTaskScheduler.TaskBusy -= new EventHandler<ServiceTaskEventArgs>(OnServiceTaskBusy);

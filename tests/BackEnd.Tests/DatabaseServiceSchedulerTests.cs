@@ -1,17 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Lannera.Afx.Services;
 using Npgsql;
 using Xunit;
 
 namespace BackEnd.Tests
 {
-    [Collection("Database")]
+    [Collection("Timers and database")]
     public class DatabaseServiceSchedulerTests
     {
-        [Fact]
-        public void DatabaseJobRunsAndReportsThroughTheProcedure()
+        /// <summary>Starts a good and a bad job and waits for the good one's first trace row.</summary>
+        private static DatabaseServiceScheduler StartJobs()
         {
             TestDatabase.Clear();
             using (var database = new ServiceDatabase())
@@ -30,7 +33,13 @@ namespace BackEnd.Tests
             {
             }
 
-            scheduler.Stop();
+            return scheduler;
+        }
+
+        [Fact]
+        public void DatabaseJobRunsAndReportsThroughTheProcedure()
+        {
+            StartJobs().Stop();
 
             var id = new NpgsqlParameter("id", 1L);
             var good = TestDatabase.Query("SELECT \"TraceInfo\", \"UpdatedByID\" FROM \"ServiceLog\" WHERE \"ServiceID\" = @id", id);
@@ -39,6 +48,34 @@ namespace BackEnd.Tests
             Assert.IsType<DateTime>(lastRun.Single().Item1);
             var bad = TestDatabase.Query("SELECT \"AuditInfo\" FROM \"ServiceLog\" WHERE \"ServiceID\" = @id", new NpgsqlParameter("id", 2L));
             Assert.StartsWith("Service Start error: ", (string)bad.Single().Item1);
+        }
+
+        [Fact]
+        public void StopStopsTheTaskScheduler()
+        {
+            StartJobs().Stop();
+
+            // A ServiceTaskScheduler left running stays subscribed and marks every unobserved task
+            // exception as observed.
+            var observed = new List<bool>();
+            EventHandler<UnobservedTaskExceptionEventArgs> record = (sender, e) => observed.Add(e.Observed);
+            TaskScheduler.UnobservedTaskException += record;
+            DropFaultedTask();
+            for (var i = 0; i < 3; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            TaskScheduler.UnobservedTaskException -= record;
+
+            Assert.Equal(new[] { false }, observed);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void DropFaultedTask()
+        {
+            Task.FromException(new InvalidOperationException("dropped"));
         }
 
         private static long TraceRows(int serviceID)

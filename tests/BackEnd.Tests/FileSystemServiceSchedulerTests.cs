@@ -3,6 +3,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
+    [Collection("Timers and database")]
     public class FileSystemServiceSchedulerTests
     {
         [Fact]

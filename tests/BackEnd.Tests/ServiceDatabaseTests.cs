@@ -5,7 +5,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>Database&lt;TContext&gt; through ServiceDatabase, each step on a new context.</summary>
-    [Collection("Database")]
+    [Collection("Timers and database")]
     public class ServiceDatabaseTests
     {
         private static string SettingValue(string name)

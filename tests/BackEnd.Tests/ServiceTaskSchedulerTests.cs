@@ -7,6 +7,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
+    [Collection("Timers and database")]
     public class ServiceTaskSchedulerTests
     {
         private static ServiceTaskScheduler StartEverySecond(Action action)
