@@ -140,9 +140,9 @@ namespace Lannera.Afx.Services
                 case PollFrequencyEnum.Weekly:
                     return candidateTime.AddDays(7);
                 case PollFrequencyEnum.Monthly:
-                    // AddMonths keeps the day number, so a job capped at day 30 runs on day 30 of
-                    // the next month, even a 31-day one.
-                    return candidateTime.AddMonths(1);
+                    // The poll day of the next month, capped at that month's length.
+                    var nextMonth = candidateTime.AddDays(1 - candidateTime.Day).AddMonths(1);
+                    return nextMonth.AddDays(Math.Min(_pollDays, DateTime.DaysInMonth(nextMonth.Year, nextMonth.Month)) - 1);
             }
 
             return signalTime;

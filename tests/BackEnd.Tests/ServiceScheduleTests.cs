@@ -28,5 +28,13 @@ namespace BackEnd.Tests
             // Monthly: day 31 is capped at the 30 days of April.
             Assert.Equal(new DateTime(2026, 4, 30, 2, 0, 0), Next(PollFrequencyEnum.Monthly, "31.02:00:00", new DateTime(2026, 4, 10)));
         }
+
+        [Fact]
+        public void MonthlyStepLandsOnThePollDayOfTheNextMonth()
+        {
+            // Run on 30 April, day 31 capped: the next run is 31 May, not 30 May.
+            var ranAt = new DateTime(2026, 4, 30, 2, 0, 0, 500);
+            Assert.Equal(new DateTime(2026, 5, 31, 2, 0, 0), Next(PollFrequencyEnum.Monthly, "31.02:00:00", ranAt));
+        }
     }
 }
