@@ -69,11 +69,11 @@ namespace Lannera.Afx.Services
         }
 
         /// <summary>
-        /// runDate is ignored; the line is stamped with the current time.
+        /// The line is stamped with runDate, the time of the run it reports.
         /// </summary>
         public void UpdateRunStatus(string serviceName, DateTime runDate, string traceInfo)
         {
-            Trace.WriteLine(String.Format("{0} {1} - {2}", DateTime.Now.ToString("yyyy.MM.dd HH:mm:ss"), serviceName, traceInfo));
+            Trace.WriteLine(String.Format("{0} {1} - {2}", runDate.ToString("yyyy.MM.dd HH:mm:ss"), serviceName, traceInfo));
         }
     }
 }
