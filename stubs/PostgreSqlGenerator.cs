@@ -26,7 +26,7 @@ namespace BackEnd.Stubs
             { PrimitiveTypeKind.Int64, DbType.Int64 },
             { PrimitiveTypeKind.Boolean, DbType.Boolean },
             { PrimitiveTypeKind.String, DbType.String },
-            // DateTime is sent as timestamp with time zone, which refuses local times.
+            // DbType.DateTime would be sent as timestamp with time zone, which refuses local times.
             { PrimitiveTypeKind.DateTime, DbType.DateTime2 }
         };
 
