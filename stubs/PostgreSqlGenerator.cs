@@ -108,8 +108,7 @@ namespace BackEnd.Stubs
             switch (e.ExpressionKind)
             {
                 case DbExpressionKind.Scan:
-                    var set = (EntitySet)((DbScanExpression)e).Target;
-                    return "SELECT * FROM " + Name(set.Schema, set.Table ?? set.Name);
+                    return "SELECT * FROM " + TableName(e);
 
                 case DbExpressionKind.Filter:
                     var filter = (DbFilterExpression)e;
@@ -143,7 +142,6 @@ namespace BackEnd.Stubs
                         + From(join.Right) + " ON " + Sql(join.JoinCondition);
 
                 case DbExpressionKind.Property:
-                case DbExpressionKind.VariableReference:
                     return Reference(e, null);
 
                 case DbExpressionKind.Constant:
@@ -222,7 +220,7 @@ namespace BackEnd.Stubs
             return Sql(projection) + " AS " + Quote(name);
         }
 
-        /// <summary>A property path from a variable, or a column below it.</summary>
+        /// <summary>A property path from a variable, or a column below a variable or path.</summary>
         private string Reference(DbExpression e, string column)
         {
             var names = new List<string>();
@@ -249,13 +247,18 @@ namespace BackEnd.Stubs
                 alias = variable.VariableName;
             }
 
-            return names.Count == 0 ? Quote(alias) : Quote(alias) + "." + Quote(string.Join("_", names));
+            return Quote(alias) + "." + Quote(string.Join("_", names));
+        }
+
+        private static string TableName(DbExpression scan)
+        {
+            var set = (EntitySet)((DbScanExpression)scan).Target;
+            return Name(set.Schema, set.Table ?? set.Name);
         }
 
         private static string Table(DbExpressionBinding target)
         {
-            var set = (EntitySet)((DbScanExpression)target.Expression).Target;
-            return Name(set.Schema, set.Table ?? set.Name) + " AS " + Quote(target.VariableName);
+            return TableName(target.Expression) + " AS " + Quote(target.VariableName);
         }
 
         private static string Column(DbExpression property)
