@@ -60,7 +60,10 @@ namespace BackEnd.Tests
             var observed = new List<bool>();
             EventHandler<UnobservedTaskExceptionEventArgs> record = (sender, e) => observed.Add(e.Observed);
             TaskScheduler.UnobservedTaskException += record;
-            DropFaultedTask();
+            // Dropped on a thread of its own, whose stack keeps no reference to the task.
+            var dropper = new Thread(DropFaultedTask);
+            dropper.Start();
+            dropper.Join();
             for (var i = 0; i < 3; i++)
             {
                 GC.Collect();
