@@ -24,6 +24,7 @@ namespace Lannera.Afx.Services
         private bool _stopped;
         private DateTime _lastTime;
         private readonly List<ServiceTask> _serviceTasks;
+        private readonly object _tickLock = new object();
 
         public event EventHandler<ServiceTaskEventArgs> TaskCompleted;
         public event EventHandler<ServiceTaskEventArgs> TaskBusy;
@@ -47,12 +48,16 @@ namespace Lannera.Afx.Services
 
         public void Stop()
         {
-            _stopped = true;
-            TaskScheduler.UnobservedTaskException -= OnUnobservedTaskException;
-            if (_timer != null)
+            // Waits for a tick that is running, so the caller may clear the task list afterwards.
+            lock (_tickLock)
             {
-                _timer.Dispose();
-                _timer = null;
+                _stopped = true;
+                TaskScheduler.UnobservedTaskException -= OnUnobservedTaskException;
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
         }
 
@@ -71,54 +76,60 @@ namespace Lannera.Afx.Services
 
         private void OnTimerElapsed(object state)
         {
-            var signalTime = DateTime.Now;
-            // The timer is halted while the tick runs, so ticks never overlap. The timer is
-            // re-armed only at the end of the tick.
-            StopTimer((Timer) state);
-
-            foreach (
-                var serviceTask in
-                    _serviceTasks.Where(serviceTask => serviceTask.Schedule.IsDue(_lastTime, signalTime)))
+            lock (_tickLock)
             {
-                if (serviceTask.IsBusy)
+                // A callback queued before Stop disposed this timer does nothing.
+                if (state != _timer) return;
+
+                var signalTime = DateTime.Now;
+                // The timer is halted while the tick runs, so ticks never overlap. The timer is
+                // re-armed only at the end of the tick.
+                StopTimer((Timer) state);
+
+                foreach (
+                    var serviceTask in
+                        _serviceTasks.Where(serviceTask => serviceTask.Schedule.IsDue(_lastTime, signalTime)))
                 {
-                    if (TaskBusy != null)
+                    if (serviceTask.IsBusy)
                     {
-                        TaskBusy(this, new ServiceTaskEventArgs(serviceTask, signalTime));
+                        if (TaskBusy != null)
+                        {
+                            TaskBusy(this, new ServiceTaskEventArgs(serviceTask, signalTime));
+                        }
+                    }
+                    else
+                    {
+                        // Set before the task starts so the next NextRunTime is measured from this
+                        // tick.
+                        serviceTask.Schedule.LastRunTime = signalTime;
+
+                        Task.Factory
+                            .StartNew(taskState => ((ServiceTask) taskState).Run(), serviceTask)
+                            .ContinueWith(task =>
+                            {
+                                var tsk = (ServiceTask) task.AsyncState;
+
+                                // A faulted task's exceptions are flattened and stored on the task,
+                                // which observes them, so the unobserved handler does not see them.
+                                if (task.Exception != null)
+                                {
+                                    var exception = task.Exception.Flatten();
+                                    tsk.Exceptions = exception.InnerExceptions;
+                                }
+
+                                if (TaskCompleted != null)
+                                {
+                                    TaskCompleted(this, new ServiceTaskEventArgs(tsk, tsk.Schedule.LastRunTime));
+                                }
+                            });
                     }
                 }
-                else
+
+                // After Stop the timer is disposed and null, so it is not re-armed.
+                if (!_stopped)
                 {
-                    // Set before the task starts so the next NextRunTime is measured from this
-                    // tick.
-                    serviceTask.Schedule.LastRunTime = signalTime;
-
-                    Task.Factory
-                        .StartNew(taskState => ((ServiceTask) taskState).Run(), serviceTask)
-                        .ContinueWith(task =>
-                        {
-                            var tsk = (ServiceTask) task.AsyncState;
-
-                            // A faulted task's exceptions are flattened and stored on the task,
-                            // which observes them, so the unobserved handler does not see them.
-                            if (task.Exception != null)
-                            {
-                                var exception = task.Exception.Flatten();
-                                tsk.Exceptions = exception.InnerExceptions;
-                            }
-
-                            if (TaskCompleted != null)
-                            {
-                                TaskCompleted(this, new ServiceTaskEventArgs(tsk, tsk.Schedule.LastRunTime));
-                            }
-                        });
+                    QueueNextTime(signalTime);
                 }
-            }
-
-            // After Stop the timer is disposed and null, so it is not re-armed.
-            if (!_stopped)
-            {
-                QueueNextTime(signalTime);
             }
         }
 

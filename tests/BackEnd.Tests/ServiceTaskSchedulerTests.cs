@@ -35,19 +35,27 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void TaskStillRunningWhenDueAgainRaisesBusy()
+        public void TaskStillRunningWhenDueAgainRaisesBusyAndStopWaitsForThatTick()
         {
             var release = new ManualResetEventSlim();
             var scheduler = StartEverySecond(() => release.Wait(TimeSpan.FromSeconds(20)));
             var busy = new ManualResetEventSlim();
-            scheduler.TaskBusy += (sender, e) => busy.Set();
+            var tickEnded = false;
+            scheduler.TaskBusy += (sender, e) =>
+            {
+                busy.Set();
+                Thread.Sleep(500);
+                tickEnded = true;
+            };
 
             scheduler.Start();
             var raised = busy.Wait(TimeSpan.FromSeconds(10));
+            // The schedulers clear the task list after Stop, under a tick that is still running.
             scheduler.Stop();
             release.Set();
 
             Assert.True(raised);
+            Assert.True(tickEnded);
         }
     }
 }
