@@ -10,17 +10,16 @@ namespace BackEnd.Tests
     [Collection("Timers and database")]
     public class ServiceTaskSchedulerTests
     {
-        private static ServiceTaskScheduler StartEverySecond(Action action)
+        private static ServiceTask EverySecond(Action action)
         {
-            var task = new ServiceTask(new ServiceSchedule(PollFrequencyEnum.Seconds, TimeSpan.FromSeconds(1)),
+            return new ServiceTask(new ServiceSchedule(PollFrequencyEnum.Seconds, TimeSpan.FromSeconds(1)),
                 1, "EverySecond", new ActionExecutable(action));
-            return new ServiceTaskScheduler(new List<ServiceTask> { task });
         }
 
         [Fact]
         public void TaskThatThrowsCompletesWithItsException()
         {
-            var scheduler = StartEverySecond(() => { throw new InvalidOperationException("boom"); });
+            var scheduler = new ServiceTaskScheduler(new List<ServiceTask> { EverySecond(() => { throw new InvalidOperationException("boom"); }) });
             ServiceTaskEventArgs completed = null;
             var signal = new ManualResetEventSlim();
             scheduler.TaskCompleted += (sender, e) => { completed = e; signal.Set(); };
@@ -35,10 +34,11 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void TaskStillRunningWhenDueAgainRaisesBusyAndStopWaitsForThatTick()
+        public void TaskStillRunningWhenDueRaisesBusyAndStopWaitsForThatTick()
         {
             var release = new ManualResetEventSlim();
-            var scheduler = StartEverySecond(() => release.Wait(TimeSpan.FromSeconds(20)));
+            var task = EverySecond(() => release.Wait(TimeSpan.FromSeconds(20)));
+            var scheduler = new ServiceTaskScheduler(new List<ServiceTask> { task });
             var busy = new ManualResetEventSlim();
             var tickEnded = false;
             scheduler.TaskBusy += (sender, e) =>
@@ -48,6 +48,8 @@ namespace BackEnd.Tests
                 tickEnded = true;
             };
 
+            // Running already, so the first due tick finds it busy.
+            ThreadPool.QueueUserWorkItem(state => task.Run());
             scheduler.Start();
             var raised = busy.Wait(TimeSpan.FromSeconds(10));
             // The schedulers clear the task list after Stop, under a tick that is still running.
