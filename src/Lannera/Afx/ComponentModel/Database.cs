@@ -84,7 +84,6 @@ namespace Lannera.Afx.ComponentModel
             DbEntityEntry<TEntity> entry = this.Context.Entry<TEntity>(entity);
             string[] keyProperties = this.GetKeyMembers<TEntity>(entity);
 
-            DbContext context = (DbContext)this.Context;
             // GetKeyMembers returns null or an empty array when no "Model." type matches, and
             // indexing it then throws.
             TEntity existing = this.GetByID<TEntity>(entry.Property(keyProperties[0]).CurrentValue);
@@ -95,8 +94,8 @@ namespace Lannera.Afx.ComponentModel
                 existing = set.Add(set.Create());
             }
 
-            DbEntityEntry<TEntity> entry2 = context.Entry<TEntity>(existing);
-            entry2.CurrentValues.SetValues(entity);
+            DbEntityEntry<TEntity> existingEntry = this.Context.Entry<TEntity>(existing);
+            existingEntry.CurrentValues.SetValues(entity);
             this.Context.SaveChanges();
         }
 
@@ -139,24 +138,24 @@ namespace Lannera.Afx.ComponentModel
                 newEntry.State = entityState;
                 this.Context.SaveChanges();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 Trace.WriteLine(string.Format(
                     "{0:yyyy-MM-dd HH:mm:ss} DATABASE ENTITY ERROR --> {1}",
                     DateTime.Now,
-                    ex2.Message.ToLower().Contains("inner exception") ? ex2.InnerException.Message : ex2.Message));
+                    ex.Message.ToLower().Contains("inner exception") ? ex.InnerException.Message : ex.Message));
                 throw;
             }
         }
 
         public TEntity GetByID<TEntity>(object id) where TEntity : class
         {
-            return this.GetDbSet<TEntity>().Find(new object[] { id });
+            return this.GetDbSet<TEntity>().Find(id);
         }
 
         public string[] GetKeyMembers<TEntity>(TEntity entity) where TEntity : class
         {
-            string entityName = ((object)entity).GetType().Name;
+            string entityName = entity.GetType().Name;
 
             // Matching is by simple class name under the "Model." namespace, so entities in any
             // other conceptual namespace yield no keys.
