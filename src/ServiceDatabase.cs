@@ -46,7 +46,7 @@ namespace Lannera.Afx.Services
         public void UpdateRunStatus(int? serviceID, System.DateTime runDate, long updatedByID, string traceInfo, string auditInfo)
         {
             // The int ID is widened to long because the stored procedure takes a nullable long.
-            Context.Pr_ServiceUpdateStatus(serviceID == null ? (long?)null : serviceID.Value, runDate, updatedByID, traceInfo, auditInfo);
+            Context.Pr_ServiceUpdateStatus(serviceID, runDate, updatedByID, traceInfo, auditInfo);
         }
         #endregion
 

@@ -9,7 +9,7 @@ namespace Lannera.Afx.Services
     /// </summary>
     public class ServiceTaskEventArgs : EventArgs
     {
-        internal ServiceTaskEventArgs(ServiceTask serviceTask, System.DateTime signalTime)
+        internal ServiceTaskEventArgs(ServiceTask serviceTask, DateTime signalTime)
         {
             ServiceTask = serviceTask;
             SignalTime = signalTime;

@@ -165,8 +165,8 @@ namespace Lannera.Afx.Services
 
         private static void StopTimer(Timer timer)
         {
-            // -1 turns the timer off. A period of 0 makes each Change a single shot.
-            timer.Change(-1, 0);
+            // Timeout.Infinite turns the timer off. A period of 0 makes each Change a single shot.
+            timer.Change(Timeout.Infinite, 0);
         }
 
         private static void StartTimer(Timer timer, double interval)
