@@ -54,9 +54,9 @@ namespace Lannera.Afx.Services
                     if ( _settings == null )
                     {
                         _settings = new Dictionary<string, string>();
-                        foreach ( var ss in ServiceSettings )
+                        foreach ( var serviceSetting in ServiceSettings )
                         {
-                            _settings.Add( ss.SettingKey, ss.SettingValue );
+                            _settings.Add( serviceSetting.SettingKey, serviceSetting.SettingValue );
                         }
                     }
 

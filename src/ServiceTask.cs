@@ -9,7 +9,7 @@ namespace Lannera.Afx.Services
     public class ServiceTask
     {
         private readonly IExecutable _executable;
-        private readonly object _theLock = new object();
+        private readonly object _runLock = new object();
 
         public ServiceTask(ServiceSchedule serviceSchedule, int serviceID, string serviceName, IExecutable executable)
         {
@@ -35,7 +35,7 @@ namespace Lannera.Afx.Services
 
             // The lock keeps runs of the same task from overlapping. IsBusy lets the scheduler
             // skip a busy task instead of blocking on the lock.
-            lock (_theLock)
+            lock (_runLock)
             {
                 try
                 {
