@@ -62,7 +62,7 @@ namespace Lannera.Afx.Services
             BaseRemoveAt(index);
         }
 
-        public ServiceElement this[string name]
+        public new ServiceElement this[string name]
         {
             get { return (ServiceElement)BaseGet(name); }
             // Setting by name replaces an existing element with that name instead of adding a
@@ -78,7 +78,7 @@ namespace Lannera.Afx.Services
             }
         }
 
-        public new ServiceElement this[int index]
+        public ServiceElement this[int index]
         {
             get { return (ServiceElement)BaseGet(index); }
             // Replaces the element at the index; when the slot is empty the new element is
